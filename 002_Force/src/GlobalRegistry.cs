@@ -1,17 +1,14 @@
 namespace Force
 {
     using System.Collections.Generic;
-    using Microsoft.Samples.VisualStudio.CodeSnippetExplorer;
     using Microsoft.Xna.Framework.Audio;
     using ForceData;
     using Microsoft.Xna.Framework.Content;
     using Microsoft.Xna.Framework.Design;
-    using Microsoft.Xna.Framework.Net;
     using Microsoft.Xna.Framework.GamerServices;
     using Microsoft.Xna.Framework.Graphics;
     using Microsoft.Xna.Framework.Input;
     using Microsoft.Xna.Framework.Media;
-    using Microsoft.Xna.Framework.Storage;
     using Microsoft.Xna.Framework;
 
     /// <summary>

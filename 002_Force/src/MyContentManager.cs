@@ -49,6 +49,7 @@ namespace Force
         /// </summary>
         private static ContentLoadFinished LoadFinishd = null;
         private static Thread asyncContentLoadThread = null;
+        internal static volatile bool asyncLoadStopped = false;
 
         public ContentManager(GameServiceContainer service, string rootDir) : base(service, rootDir)
         {
@@ -61,9 +62,9 @@ namespace Force
         {
             if (asyncContentLoadThread != null)
             {
-                // Abort raises ThreadAbortException inside the loader, so a dictionary may be left
-                // partly filled and LoadFinishd is never called.
-                asyncContentLoadThread.Abort();
+                // The loader stops before its next file, so a dictionary may be left partly filled
+                // and LoadFinishd is never called.
+                asyncLoadStopped = true;
                 asyncContentLoadThread.Join();
             }
         }
@@ -191,6 +192,7 @@ namespace Force
                 }
             }
 
+            asyncLoadStopped = false;
             asyncContentLoadThread = new Thread(AsyncLoadEntryPoint);
             asyncContentLoadThread.Start();
 
@@ -287,7 +289,8 @@ namespace Force
                 }
             }
 
-            LoadFinishd();
+            if (!asyncLoadStopped)
+                LoadFinishd();
         }
         #endregion
 
@@ -303,7 +306,7 @@ namespace Force
         {
             Dictionary<string, T> ret = new Dictionary<string, T>();
 
-            DirectoryInfo dir = new DirectoryInfo(contentManager.RootDirectory + "\\" + contentFolder);
+            DirectoryInfo dir = new DirectoryInfo(Path.Combine(contentManager.RootDirectory, contentFolder));
             if (!dir.Exists)
                 return ret;
 
@@ -316,6 +319,8 @@ namespace Force
             string key;
             foreach (FileInfo file in Files)
             {
+                if (ContentManager.asyncLoadStopped)
+                    break;
                 key = Path.GetFileNameWithoutExtension(file.Name);
                 // Two files that share a name but differ in extension map to one key; the later
                 // one overwrites the earlier, while both still count toward the total.

@@ -49,7 +49,7 @@ namespace Force.EntityComponents
 
             // Requires a Position component on the parent, as listed in dependancies; without one
             // the indexer fails here.
-            positionComponent = Parent.Components[ComponentType.Position];
+            positionComponent = Parent.Components[(int)ComponentType.Position];
             cText = GetProperty("Text") as string;
             cScale = GetProperty<Vector3>("Scale");
             cColor = GetProperty<Color>("Color");

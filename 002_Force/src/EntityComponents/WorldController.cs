@@ -24,7 +24,7 @@ namespace Force.EntityComponents
                         // Assets are unloaded through the parent entity before the world switch,
                         // so every sibling component sees UnloadAssets first.
                         Parent.DoAction(new EntityAction(ComponentAction.UnloadAssets));
-                        WorldManager.WorldRegister.SelectWorld(action.DataString);
+                        WorldRegister.SelectWorld(action.DataString);
                         break;
                     }
 

@@ -1,7 +1,9 @@
 using System.Collections.Generic;
+using System.Xml;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Content;
+using Microsoft.Xna.Framework.Content.Pipeline.Serialization.Intermediate;
 using Force.EntityComponents;
 using Force;
 using ForceData;
@@ -144,13 +146,29 @@ namespace Force.WorldManager
                  ContentManager.SetModelRenderMode(renderModeInfo.ModelName, renderModeInfo.RenderMode);
             }
         }
+        /// <summary>
+        /// Writes the XNA intermediate XML that the content pipeline's XmlImporter reads, so a
+        /// saved world can be built into Content/Worlds.
+        /// </summary>
         public static void SaveWorldToXML(string fileName, World worldToSave)
         {
-           
+            XmlWriterSettings settings = new XmlWriterSettings();
+            settings.Indent = true;
+            using (XmlWriter writer = XmlWriter.Create(fileName, settings))
+            {
+                IntermediateSerializer.Serialize(writer, worldToSave, fileName);
+            }
         }
+        /// <summary>
+        /// Parent links come back as copies; ReloadEntities sets them again.
+        /// </summary>
         public static World LoadWorldFromXML(string fileName)
         {
             World world = null;
+            using (XmlReader reader = XmlReader.Create(fileName))
+            {
+                world = IntermediateSerializer.Deserialize<World>(reader, fileName);
+            }
             return world;           
         }
         public static World LoadWorld(Game game, string worldName)

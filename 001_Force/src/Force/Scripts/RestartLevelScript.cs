@@ -45,9 +45,9 @@ namespace Force.Scripts
             // the previous lane. For lane 3 it is 0.5, halfway between the two yaw angles.
             float factor = (1 / 6.0f) * checkpointsLane[(int)currentCheckpoint];
             currentCheckpoint = playerEntity.GetProperty<float>("State");
-            playerEntity.Components[(int)EntityComponents.Movement3d].SetProperty("Position", checkpoints[(int)currentCheckpoint]);
-            playerEntity.Components[(int)EntityComponents.Movement3d].SetProperty("Orientation", Vector3.Up);
-            playerEntity.Components[(int)EntityComponents.Movement3d].SetProperty("Rotation", Quaternion.Lerp(lowPoint, highPoint, factor));
+            playerEntity.Components[(int)ComponentType.Mover].SetProperty("Position", checkpoints[(int)currentCheckpoint]);
+            playerEntity.Components[(int)ComponentType.Mover].SetProperty("Orientation", Vector3.Up);
+            playerEntity.Components[(int)ComponentType.Mover].SetProperty("Rotation", Quaternion.Lerp(lowPoint, highPoint, factor));
             playerEntity.SetProperty("State 1D", checkpointsLane[(int)currentCheckpoint]);
             // OnLoad runs after the new values are set so that the entity reloads with them.
             playerEntity.OnLoad();

@@ -84,9 +84,9 @@ namespace Force.Scripts
             selectedWorld = world;
             // Initialize requires an entity named "Player" to already be in the world.
             playerEntity = selectedWorld.Entities["Player"];
-            restartAction = new EntityAction(ComponentAction.RestartView);
+            restartAction = new EntityAction(ComponentAction.MoveTo);
             randomizer = new Random();
-            gravityAction = new EntityAction(ComponentAction.MoveTo, XnaVector3.Down * 5.0f);
+            gravityAction = new EntityAction(ComponentAction.MoveBy, XnaVector3.Down * 5.0f);
             rotationAction = new EntityAction(ComponentAction.RotateTo);
 
             // Exactly 154 entries follow, one per pool slot. Heights are listed in rising order,
@@ -278,7 +278,7 @@ namespace Force.Scripts
         {
             // Every spawn and removal test in this pass compares against this single reading of
             // the player's Y.
-            float playerHeight = playerEntity.Components[ComponentType.MOVER].GetProperty<XnaVector3>("Position").Y;
+            float playerHeight = playerEntity.Components[(int)ComponentType.MOVER].GetProperty<XnaVector3>("Position").Y;
             for (int i = 0; i < brickSpawnState.Length; i++)
             {
                 if (brickSpawnState[i] == BrickSpownState.Dead)
@@ -313,7 +313,7 @@ namespace Force.Scripts
 
                 // The brick's position is read after this pass's move, so the removal test sees
                 // the brick's new height.
-                if (bricks[i].Components[ComponentType.MOVER].GetProperty<XnaVector3>("Position").Y + deadOffset < playerHeight)
+                if (bricks[i].Components[(int)ComponentType.MOVER].GetProperty<XnaVector3>("Position").Y + deadOffset < playerHeight)
                 {
                     // Removal here leaves the brick out of the spawn branch until a player death
                     // sets it back to Dead.
@@ -347,7 +347,7 @@ namespace Force.Scripts
                 // On death, bricks above the player become eligible to spawn again. Bricks at or
                 // below the player keep their state, so ones already passed stay gone.
                 case ComponentAction.PlayerDie:
-                    float playerHeight = playerEntity.Components[ComponentType.MOVER].GetProperty<XnaVector3>("Position").Y;
+                    float playerHeight = playerEntity.Components[(int)ComponentType.MOVER].GetProperty<XnaVector3>("Position").Y;
 
                     for (int i = 0; i < brickSpawnState.Length; i++)
                     {
