@@ -1,7 +1,7 @@
 // Stand-in for Microsoft.Xna.Framework.GamerServices (Xbox LIVE sign-in, store and avatars), which
 // MonoGame does not have. There is no LIVE service here: the game runs as an unpaid trial, nobody is
 // signed in and the store cannot be shown. Only a test's own call changes that, through
-// Guide.SimulateTrialMode and SignedInGamer.SignIn.
+// Guide.SimulateTrialMode, SignedInGamer.SignIn and SignOut.
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
@@ -10,8 +10,6 @@ namespace Microsoft.Xna.Framework.GamerServices
 {
     public static class Guide
     {
-        static bool isVisible;
-
         static Guide()
         {
             SimulateTrialMode = true;
@@ -28,12 +26,10 @@ namespace Microsoft.Xna.Framework.GamerServices
         }
 
         /// <summary>
-        /// True while the sign-in pane is open; a sign-in closes it.
+        /// True while the sign-in pane or the store is open; a sign-in closes it, and a test sets it
+        /// false as a player closes the guide.
         /// </summary>
-        public static bool IsVisible
-        {
-            get { return isVisible; }
-        }
+        public static bool IsVisible { get; set; }
 
         /// <summary>
         /// Like LIVE's store, refuses a player who is not signed in to LIVE; for one who is, the
@@ -45,7 +41,7 @@ namespace Microsoft.Xna.Framework.GamerServices
             {
                 if (gamer.PlayerIndex == player && gamer.IsSignedInToLive)
                 {
-                    isVisible = true;
+                    IsVisible = true;
                     return;
                 }
             }
@@ -54,12 +50,7 @@ namespace Microsoft.Xna.Framework.GamerServices
 
         public static void ShowSignIn(int paneCount, bool onlineOnly)
         {
-            isVisible = true;
-        }
-
-        internal static void Close()
-        {
-            isVisible = false;
+            IsVisible = true;
         }
     }
 
@@ -73,16 +64,11 @@ namespace Microsoft.Xna.Framework.GamerServices
 
     public abstract class Gamer
     {
-        static List<SignedInGamer> signedInGamers = new List<SignedInGamer>();
+        protected static List<SignedInGamer> signedInGamers = new List<SignedInGamer>();
 
         public static IList<SignedInGamer> SignedInGamers
         {
             get { return signedInGamers.AsReadOnly(); }
-        }
-
-        internal static void Add(SignedInGamer gamer)
-        {
-            signedInGamers.Add(gamer);
         }
     }
 
@@ -107,11 +93,16 @@ namespace Microsoft.Xna.Framework.GamerServices
         public static SignedInGamer SignIn(PlayerIndex playerIndex, bool isSignedInToLive, bool isGuest)
         {
             SignedInGamer gamer = new SignedInGamer(playerIndex, isSignedInToLive, isGuest);
-            Add(gamer);
-            Guide.Close();
+            signedInGamers.Add(gamer);
+            Guide.IsVisible = false;
             if (SignedIn != null)
                 SignedIn(null, new SignedInEventArgs(gamer));
             return gamer;
+        }
+
+        public void SignOut()
+        {
+            signedInGamers.Remove(this);
         }
     }
 

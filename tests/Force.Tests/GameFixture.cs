@@ -67,6 +67,20 @@ namespace Force.Tests
             return world;
         }
 
+        public static Entity AddEntity(World world, string name)
+        {
+            Entity entity = new Entity(name, world);
+            world.Entities.Add(name, entity);
+            return entity;
+        }
+
+        public static EntityComponent AddComponent(Entity entity, ComponentType slot, Type type)
+        {
+            EntityComponent component = EntityComponent.CreateEntityComponent(type, entity);
+            entity.AddComponent(slot, component);
+            return component;
+        }
+
         /// <summary>
         /// A component class of the engine by name, as EntityComponent.GetAllClasses lists them.
         /// </summary>
