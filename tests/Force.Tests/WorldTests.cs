@@ -4,6 +4,7 @@ using System.IO;
 using Force.EntityComponents;
 using Force.WorldManager;
 using ForceData;
+using ForceData.Cameras;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Content.Pipeline;
 using Microsoft.Xna.Framework.Content.Pipeline.Serialization.Compiler;
@@ -89,6 +90,85 @@ namespace Force.Tests
             Assert.Same(world, player.Components[(int)ComponentType.Mover].ParentWorld);
             player.OnEvent(ComponentEvent.BUTTON_A);
             Assert.Equal(2.0f, player.GetProperty<float>("State 1D"));
+        }
+
+        [Fact]
+        public void SelectedWorldAloneUpdatesAndHearsItsActivation()
+        {
+            World first = fixture.NewWorld("Register A");
+            WorldRegister.RegisterWorld("Register A", World.CreateNewWorld());
+            Assert.Same(first, WorldRegister.Worlds["Register A"]);
+            World second = fixture.NewWorld("Register B");
+            Entity a = GameFixture.AddEntity(first, "Mover A");
+            Entity b = GameFixture.AddEntity(second, "Mover B");
+            foreach (Entity entity in new[] { a, b })
+            {
+                GameFixture.AddComponent(entity, ComponentType.Mover, typeof(StandardMover));
+                entity.DoAction(new EntityAction(ComponentAction.MoveForward));
+            }
+            EntityComponent actions = GameFixture.AddComponent(a, ComponentType.ActionController, GameFixture.Component("ActionController"));
+            actions.SetProperty("Actions", new Dictionary<ComponentEvent, EntityAction>
+            {
+                { ComponentEvent.OnActive, new EntityAction(ComponentAction.AddState1D) { DataSingle = 1 } },
+                { ComponentEvent.OnDeactive, new EntityAction(ComponentAction.AddState2D) { DataSingle = 1 } },
+            });
+            actions.OnLoad();
+
+            int selections = 0;
+            WorldSelectionChanged engine = WorldRegister.OnWorldSelect;
+            WorldRegister.OnWorldSelect = () => selections++;
+            try
+            {
+                WorldRegister.SelectWorld("Register A");
+                WorldRegister.SelectWorld("Nowhere");
+                Assert.Same(first, WorldRegister.SelectedWorld);
+                Assert.Equal(1, selections);
+                Assert.Equal(1, a.GetProperty<float>("State 1D"));
+
+                first.Update(GameFixture.Time(1000, 1000));
+                second.Update(GameFixture.Time(1000, 1000));
+                Assert.Equal(new Vector3(0, 0, 0.1f), a.GetComponent(ComponentType.Mover).GetProperty<Vector3>("Position"));
+                Assert.Equal(Vector3.Zero, b.GetComponent(ComponentType.Mover).GetProperty<Vector3>("Position"));
+
+                WorldRegister.SelectWorld("Register B");
+                Assert.False(first.IsActive);
+                Assert.Equal(1, a.GetProperty<float>("State 2D"));
+            }
+            finally
+            {
+                WorldRegister.OnWorldSelect = engine;
+            }
+
+            first.RenameEntity("Mover A", "Lift");
+            Assert.Same(a, first.Entities["Lift"]);
+            Assert.Equal("Lift", a.Name);
+
+            first.Settings.ModelsRenderMode.Add(new RenderModeInfo { ModelName = @"System\Models\ScaleZ", RenderMode = Render3DModes.Greyscale });
+            fixture.Run(first.ReloadEntities);
+            Assert.Equal(Render3DModes.AlphaTest, ContentManager.ModelsRunTimeRenderMode[@"System\Models\ScaleZ"]);
+            Assert.IsType<AlphaTestEffect>(ContentManager.Models[@"System\Models\ScaleZ"].Meshes[0].Effects[0]);
+        }
+
+        [Fact]
+        public void WorldControllerLoadsAWorldSetsGlobalsAndAsksToExit()
+        {
+            World world = fixture.NewWorld("Level 1");
+            World next = fixture.NewWorld("Level 2");
+            Entity control = GameFixture.AddEntity(world, "Control");
+            GameFixture.AddComponent(control, ComponentType.World, GameFixture.Component("WorldController"));
+
+            control.DoAction(new EntityAction(ComponentAction.SetGlobalValue) { DataString = "Lives", DataSingle = 3 });
+            Assert.Equal(3, GlobalRegistry.GetGlobalVariable("Lives"));
+            Assert.Equal(0, GlobalRegistry.GetGlobalVariable("Coins"));
+            control.DoAction(new EntityAction(ComponentAction.ExitGame));
+            Assert.True(world.RequestExit);
+            control.DoAction(new EntityAction(ComponentAction.LoadWorld) { DataString = "Level 2" });
+            Assert.Same(next, WorldRegister.SelectedWorld);
+
+            // A new world looks through its own first-person camera in white light.
+            Assert.IsType<CameraFP>(next.Cameras.ActiveCamera);
+            Assert.Equal(Color.White.ToVector4(), next.Settings.AmbientLight);
+            Assert.Single(next.Settings.Lights);
         }
     }
 }
