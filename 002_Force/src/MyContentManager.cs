@@ -9,6 +9,7 @@ namespace Force
     using Microsoft.Xna.Framework.Content;
     using Microsoft.Xna.Framework.GamerServices;
     using Microsoft.Xna.Framework.Media;
+    using System;
     using System.Threading;
     using System.IO;
 
@@ -48,8 +49,7 @@ namespace Force
         /// that started the load.
         /// </summary>
         private static ContentLoadFinished LoadFinishd = null;
-        private static Thread asyncContentLoadThread = null;
-        internal static volatile bool asyncLoadStopped = false;
+        internal static volatile Thread asyncContentLoadThread = null;
 
         public ContentManager(GameServiceContainer service, string rootDir) : base(service, rootDir)
         {
@@ -62,10 +62,10 @@ namespace Force
         {
             if (asyncContentLoadThread != null)
             {
-                // The loader stops before its next file, so a dictionary may be left partly filled
-                // and LoadFinishd is never called.
-                asyncLoadStopped = true;
-                asyncContentLoadThread.Join();
+                // The loader stops at its next file, so a dictionary may be left partly filled and
+                // LoadFinishd is never called. It is not joined: MonoGame makes the loader's
+                // graphics resources on this thread.
+                asyncContentLoadThread = null;
             }
         }
 
@@ -192,8 +192,17 @@ namespace Force
                 }
             }
 
-            asyncLoadStopped = false;
-            asyncContentLoadThread = new Thread(AsyncLoadEntryPoint);
+            asyncContentLoadThread = new Thread(() =>
+            {
+                try
+                {
+                    AsyncLoadEntryPoint();
+                }
+                catch (OperationCanceledException)
+                {
+                    // StopAsyncLoad or a newer load ended this one.
+                }
+            });
             asyncContentLoadThread.Start();
 
             // Waits only until the thread has started, not until it finishes, so callers return
@@ -289,8 +298,7 @@ namespace Force
                 }
             }
 
-            if (!asyncLoadStopped)
-                LoadFinishd();
+            LoadFinishd();
         }
         #endregion
 
@@ -319,8 +327,8 @@ namespace Force
             string key;
             foreach (FileInfo file in Files)
             {
-                if (ContentManager.asyncLoadStopped)
-                    break;
+                if (Thread.CurrentThread != ContentManager.asyncContentLoadThread)
+                    throw new OperationCanceledException();
                 key = Path.GetFileNameWithoutExtension(file.Name);
                 // Two files that share a name but differ in extension map to one key; the later
                 // one overwrites the earlier, while both still count toward the total.

@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Concurrent;
+using System.Diagnostics;
 using System.Linq;
+using System.Reflection;
 using System.Runtime.ExceptionServices;
 using System.Threading;
 using Force.WorldManager;
@@ -53,6 +55,26 @@ namespace Force.Tests
             }
             if (error != null)
                 error.Throw();
+        }
+
+        /// <summary>
+        /// Runs the queue of graphics work that MonoGame's background loads wait for, as the game
+        /// loop does, until the condition holds or the time is up.
+        /// </summary>
+        public bool Pump(Func<bool> condition, int milliseconds = 10000)
+        {
+            MethodInfo queue = typeof(Game).Assembly.GetType("Microsoft.Xna.Framework.Threading").GetMethod("Run", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static);
+            bool done = false;
+            Run(() =>
+            {
+                Stopwatch watch = Stopwatch.StartNew();
+                while (!(done = condition()) && watch.ElapsedMilliseconds < milliseconds)
+                {
+                    queue.Invoke(null, null);
+                    Thread.Sleep(1);
+                }
+            });
+            return done;
         }
 
         /// <summary>
