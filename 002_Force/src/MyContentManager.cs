@@ -206,8 +206,9 @@ namespace Force
             asyncContentLoadThread.Start();
 
             // Waits only until the thread has started, not until it finishes, so callers return
-            // while most content is still loading.
-            while (!asyncContentLoadThread.IsAlive)
+            // while most content is still loading. A loader that has already finished, as one of
+            // cached content does, has started too.
+            while (asyncContentLoadThread.ThreadState == ThreadState.Unstarted)
                 Thread.Sleep(1);
 
             // Other content can now be loaded in the background
