@@ -141,7 +141,7 @@ namespace Force.Tests
                     // fall towards the player.
                     Update(world, 2);
                     Assert.Equal(checkpoints[2], Position(player));
-                    Assert.True(world.Entities.Keys.Any(name => name.StartsWith("brick_")));
+                    Assert.Contains(world.Entities.Keys, name => name.StartsWith("brick_"));
                 }
                 else if (bricksAlive)
                 {
