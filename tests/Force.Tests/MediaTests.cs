@@ -51,7 +51,7 @@ namespace Force.Tests
                 EntityComponent renderer = avatar.GetComponent(ComponentType.Render);
                 Func<string, object> field = name => renderer.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(renderer);
                 Stopwatch watch = Stopwatch.StartNew();
-                while (field("avatarRenderer") == null && watch.ElapsedMilliseconds < 5000)
+                while (field("animationPlayer") == null && watch.ElapsedMilliseconds < 5000)
                     Thread.Sleep(1);
                 Func<Matrix> step = () =>
                 {
