@@ -10,17 +10,15 @@ namespace Microsoft.Xna.Framework.Media
 {
     public sealed class Video
     {
-        public Video(GraphicsDevice graphicsDevice, string fileName, TimeSpan duration, int width, int height)
+        public Video(GraphicsDevice graphicsDevice, TimeSpan duration, int width, int height)
         {
             GraphicsDevice = graphicsDevice;
-            FileName = fileName;
             Duration = duration;
             Width = width;
             Height = height;
         }
 
         public GraphicsDevice GraphicsDevice { get; private set; }
-        public string FileName { get; private set; }
         public TimeSpan Duration { get; private set; }
         public int Width { get; private set; }
         public int Height { get; private set; }

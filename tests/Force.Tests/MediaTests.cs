@@ -87,7 +87,7 @@ namespace Force.Tests
         [Fact]
         public void VideoPlaysOnActivationPausesResumesAndReportsItsEnd()
         {
-            ContentManager.Videos["Clip"] = new engine::Microsoft.Xna.Framework.Media.Video(fixture.Game.GraphicsDevice, "Clip", TimeSpan.FromMilliseconds(150), 64, 32);
+            ContentManager.Videos["Clip"] = new engine::Microsoft.Xna.Framework.Media.Video(fixture.Game.GraphicsDevice, TimeSpan.FromMilliseconds(150), 64, 32);
             World world = fixture.NewWorld("Video");
             Entity screen = null;
             fixture.Run(() => screen = Placed(world, "Screen", "GenericVideo"));

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Reflection;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Input;
 using Force;
 using Force.WorldManager;
 
@@ -144,6 +145,10 @@ namespace talneTix
                 worldsLoaded = true;
                 Window.Title = "talneTix";
             }
+
+            // The user's Esc asks the world to exit.
+            if (Keyboard.GetState().IsKeyDown(Keys.Escape))
+                WorldRegister.SelectedWorld.RequestExit = true;
 
             inputHandler.Update(gameTime);
             GlobalRegistry.Update(gameTime);

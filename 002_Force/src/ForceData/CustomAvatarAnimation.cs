@@ -29,13 +29,10 @@ namespace ForceData
 
         public CustomAvatarAnimationPlayer(string name, TimeSpan length, List<Keyframe> keyframes)
         {
-            Name = name;
             this.length = length;
             this.keyframes = keyframes;
             SetTime(TimeSpan.Zero, true);
         }
-
-        public string Name { get; private set; }
 
         public Matrix[] BoneTransforms
         {
