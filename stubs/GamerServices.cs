@@ -1,7 +1,7 @@
 // Stand-in for Microsoft.Xna.Framework.GamerServices (Xbox LIVE sign-in, store and avatars), which
 // MonoGame does not have. There is no LIVE service here: the game runs as an unpaid trial, nobody is
-// signed in and the store cannot be shown. Only a test's own call changes that, through
-// Guide.SimulateTrialMode, SignedInGamer.SignIn and SignOut.
+// signed in, and the store refuses a player who is not signed in to LIVE. Only a test's own call
+// changes that, through Guide.SimulateTrialMode, SignedInGamer.SignIn and SignOut.
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;

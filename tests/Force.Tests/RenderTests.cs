@@ -78,10 +78,10 @@ namespace Force.Tests
                 Placed(world, "Model", new Vector3(-1.2f, 0, -4), typeof(Render3D)).GetComponent(ComponentType.Render).SetProperty("Model", "Frame model");
                 Placed(world, "Quad", new Vector3(0, 0, -4), typeof(Render2D));
                 Entity label = Placed(world, "Label", new Vector3(1.2f, 0, -4), typeof(EmptyComponent));
-                label.AddComponent(ComponentType.Render, EntityComponent.CreateEntityComponent(typeof(RenderText), label));
-                label.GetComponent(ComponentType.Render).SetProperty("Font", "Block");
-                label.GetComponent(ComponentType.Render).SetProperty("Text", "A");
-                label.OnLoad();
+                EntityComponent text = EntityComponent.CreateEntityComponent(typeof(RenderText), label);
+                text.SetProperty("Font", "Block");
+                text.SetProperty("Text", "A");
+                label.AddComponent(ComponentType.Render, text);
 
                 string contentRoot = ContentManager.GlobalRootDir;
                 ContentManager.GlobalRootDir = root;
