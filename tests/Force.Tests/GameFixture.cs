@@ -5,6 +5,7 @@ using System.Linq;
 using System.Reflection;
 using System.Runtime.ExceptionServices;
 using System.Threading;
+using Force.EntityComponents;
 using Force.WorldManager;
 using ForceData;
 using Microsoft.Xna.Framework;
@@ -101,6 +102,17 @@ namespace Force.Tests
             EntityComponent component = EntityComponent.CreateEntityComponent(type, entity);
             entity.AddComponent(slot, component);
             return component;
+        }
+
+        /// <summary>
+        /// An entity with a StandardMover at the position and the given renderer.
+        /// </summary>
+        public static Entity Placed(World world, string name, Vector3 position, Type renderer)
+        {
+            Entity entity = AddEntity(world, name);
+            AddComponent(entity, ComponentType.Mover, typeof(StandardMover)).SetProperty("Position", position);
+            AddComponent(entity, ComponentType.Render, renderer);
+            return entity;
         }
 
         /// <summary>

@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Reflection;
 using System.Threading;
-using Force.EntityComponents;
 using Force.WorldManager;
 using ForceData;
 using Microsoft.Xna.Framework;
@@ -27,14 +26,6 @@ namespace Force.Tests
             this.fixture = fixture;
         }
 
-        static Entity Placed(World world, string name, string component)
-        {
-            Entity entity = GameFixture.AddEntity(world, name);
-            GameFixture.AddComponent(entity, ComponentType.Mover, typeof(StandardMover));
-            entity.AddComponent(ComponentType.Render, EntityComponent.CreateEntityComponent(GameFixture.Component(component), entity));
-            return entity;
-        }
-
         /// <summary>
         /// "Run" moves bone 0 up by 1 at half a second of its one.
         /// </summary>
@@ -47,7 +38,7 @@ namespace Force.Tests
             ContentManager.AvatarAnimations["Run"] = run;
             try
             {
-                Entity avatar = Placed(fixture.NewWorld("Avatar"), "Avatar", "RenderAvatar");
+                Entity avatar = GameFixture.Placed(fixture.NewWorld("Avatar"), "Avatar", Vector3.Zero, GameFixture.Component("RenderAvatar"));
                 EntityComponent renderer = avatar.GetComponent(ComponentType.Render);
                 Func<string, object> field = name => renderer.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(renderer);
                 Stopwatch watch = Stopwatch.StartNew();
@@ -90,7 +81,7 @@ namespace Force.Tests
             ContentManager.Videos["Clip"] = new engine::Microsoft.Xna.Framework.Media.Video(fixture.Game.GraphicsDevice, TimeSpan.FromMilliseconds(150), 64, 32);
             World world = fixture.NewWorld("Video");
             Entity screen = null;
-            fixture.Run(() => screen = Placed(world, "Screen", "GenericVideo"));
+            fixture.Run(() => screen = GameFixture.Placed(world, "Screen", Vector3.Zero, GameFixture.Component("GenericVideo")));
             screen.GetComponent(ComponentType.GenericVideo).SetProperty("File name", "Clip");
             screen.GetComponent(ComponentType.GenericVideo).SetProperty("Auto play", true);
             EntityComponent events = GameFixture.AddComponent(screen, ComponentType.ActionController, GameFixture.Component("ActionController"));

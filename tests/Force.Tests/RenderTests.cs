@@ -24,14 +24,6 @@ namespace Force.Tests
             this.fixture = fixture;
         }
 
-        static Entity Placed(World world, string name, Vector3 position, Type renderer)
-        {
-            Entity entity = GameFixture.AddEntity(world, name);
-            GameFixture.AddComponent(entity, ComponentType.Mover, typeof(StandardMover)).SetProperty("Position", position);
-            GameFixture.AddComponent(entity, ComponentType.Render, renderer);
-            return entity;
-        }
-
         /// <summary>
         /// A model of its own under the given name: the placeholder triangle, loaded anew.
         /// </summary>
@@ -75,9 +67,9 @@ namespace Force.Tests
                 OwnModel("Frame model", Render3DModes.BasicEffect);
 
                 World world = fixture.NewWorld("Frame");
-                Placed(world, "Model", new Vector3(-1.2f, 0, -4), typeof(Render3D)).GetComponent(ComponentType.Render).SetProperty("Model", "Frame model");
-                Placed(world, "Quad", new Vector3(0, 0, -4), typeof(Render2D));
-                Entity label = Placed(world, "Label", new Vector3(1.2f, 0, -4), typeof(EmptyComponent));
+                GameFixture.Placed(world, "Model", new Vector3(-1.2f, 0, -4), typeof(Render3D)).GetComponent(ComponentType.Render).SetProperty("Model", "Frame model");
+                GameFixture.Placed(world, "Quad", new Vector3(0, 0, -4), typeof(Render2D));
+                Entity label = GameFixture.Placed(world, "Label", new Vector3(1.2f, 0, -4), typeof(EmptyComponent));
                 EntityComponent text = EntityComponent.CreateEntityComponent(typeof(RenderText), label);
                 text.SetProperty("Font", "Block");
                 text.SetProperty("Text", "A");
@@ -137,7 +129,7 @@ namespace Force.Tests
 
         static Entity Animated(World world, string name, string model, AnimationPlaybackType playback)
         {
-            Entity entity = Placed(world, name, new Vector3(0, 0, -4), typeof(Render3D));
+            Entity entity = GameFixture.Placed(world, name, new Vector3(0, 0, -4), typeof(Render3D));
             EntityComponent renderer = entity.GetComponent(ComponentType.Render);
             renderer.SetProperty("Model", model);
             renderer.SetProperty("Animation playback", playback);
