@@ -65,10 +65,17 @@ namespace Force.Tests
                 Rectangle glyph = new Rectangle(0, 0, 512, 512);
                 ContentManager.Fonts["Block"] = new SpriteFont(white, new List<Rectangle> { glyph }, new List<Rectangle> { glyph }, new List<char> { 'A' }, 512, 0, new List<Vector3> { new Vector3(0, 512, 0) }, null);
                 OwnModel("Frame model", Render3DModes.BasicEffect);
+                Texture2D upright = new Texture2D(fixture.Game.GraphicsDevice, 16, 16);
+                Array.Fill(pixels, Color.Yellow, 0, 16 * 8);
+                Array.Fill(pixels, Color.Red, 16 * 8, 16 * 8);
+                upright.SetData(pixels, 0, 16 * 16);
+                ContentManager.Textures["Upright"] = upright;
 
                 World world = fixture.NewWorld("Frame");
                 GameFixture.Placed(world, "Model", new Vector3(-1.2f, 0, -4), typeof(Render3D)).GetComponent(ComponentType.Render).SetProperty("Model", "Frame model");
-                GameFixture.Placed(world, "Quad", new Vector3(0, 0, -4), typeof(Render2D));
+                EntityComponent quad = GameFixture.Placed(world, "Quad", new Vector3(0, 0, -4), typeof(Render2D)).GetComponent(ComponentType.Render);
+                quad.SetProperty("Texture", "Upright");
+                quad.OnLoad();
                 Entity label = GameFixture.Placed(world, "Label", new Vector3(1.2f, 0, -4), typeof(EmptyComponent));
                 EntityComponent text = EntityComponent.CreateEntityComponent(typeof(RenderText), label);
                 text.SetProperty("Font", "Block");
@@ -95,7 +102,7 @@ namespace Force.Tests
                 renderer.Draw(GameFixture.Time(16));
                 device.GetBackBufferData(frame);
                 centres[0] = at(new Vector3(-1.2f, -0.1f, -4));
-                centres[1] = at(new Vector3(0, 0, -4));
+                centres[1] = at(new Vector3(0, 0.25f, -4));
                 centres[2] = at(new Vector3(1.2f, 0, -4));
                 plainCorner = frame[device.PresentationParameters.BackBufferWidth - 2];
 
@@ -112,7 +119,7 @@ namespace Force.Tests
             Directory.Delete(root, true);
 
             Assert.NotEqual(Color.Blue, centres[0]);
-            Assert.Equal(Color.White, centres[1]);
+            Assert.Equal(Color.Yellow, centres[1]);
             Assert.Equal(Color.White, centres[2]);
             Assert.Equal(Color.Blue, plainCorner);
             Assert.Equal(Color.White, postCorner);
