@@ -1,10 +1,14 @@
 // Stand-in for Microsoft.Xna.Framework.Media.Video and VideoPlayer, whose constructors throw
 // NotImplementedException on MonoGame's DesktopGL. Compiled into Force, it takes their place there
 // (warning CS0436). Nothing is decoded: playback runs on the clock for the video's Duration, and
-// GetTexture gives a blank frame of the video's size.
+// GetTexture gives a blank frame of the video's size. Its VideoReader reads a video XNB of the
+// content pipeline into the stand-in Video; Force registers it for the XNB's reader name when it
+// is loaded, in place of MonoGame's.
 using System;
 using System.Diagnostics;
+using System.Runtime.CompilerServices;
 using Microsoft.Xna.Framework.Graphics;
+using Microsoft.Xna.Framework.Media;
 
 namespace Microsoft.Xna.Framework.Media
 {
@@ -101,6 +105,40 @@ namespace Microsoft.Xna.Framework.Media
         {
             if (frame != null)
                 frame.Dispose();
+        }
+    }
+}
+
+namespace Microsoft.Xna.Framework.Content
+{
+    public sealed class VideoReader : ContentTypeReader<Video>
+    {
+        /// <summary>
+        /// MonoGame registers its own VideoReader under the same name, and AddTypeCreator keeps an
+        /// entry it already has: the creators are cleared first. MonoGame then finds its other
+        /// readers by their type names.
+        /// </summary>
+        [ModuleInitializer]
+        internal static void Register()
+        {
+            ContentTypeReaderManager.ClearTypeCreators();
+            ContentTypeReaderManager.AddTypeCreator("Microsoft.Xna.Framework.Content.VideoReader", () => new VideoReader());
+        }
+
+        /// <summary>
+        /// The pipeline writes the file name, the duration in milliseconds, the width, the height,
+        /// the frames per second and the soundtrack type, each as an object of its own.
+        /// </summary>
+        protected override Video Read(ContentReader input, Video existingInstance)
+        {
+            input.ReadObject<string>();
+            TimeSpan duration = TimeSpan.FromMilliseconds(input.ReadObject<int>());
+            int width = input.ReadObject<int>();
+            int height = input.ReadObject<int>();
+            input.ReadObject<float>();
+            input.ReadObject<int>();
+            IGraphicsDeviceService service = (IGraphicsDeviceService)input.ContentManager.ServiceProvider.GetService(typeof(IGraphicsDeviceService));
+            return new Video(service.GraphicsDevice, duration, width, height);
         }
     }
 }

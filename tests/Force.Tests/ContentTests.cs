@@ -49,7 +49,7 @@ namespace Force.Tests
                 }
                 Assert.Equal(2, ContentManager.Statistics.TotalToLoad["Textures"]);
                 Assert.Equal(1, ContentManager.Statistics.CurrentLoad["Models"]);
-                Assert.False(ContentManager.Statistics.TotalToLoad.ContainsKey("Videos"));
+                Assert.False(ContentManager.Statistics.TotalToLoad.ContainsKey("Fonts"));
                 Assert.Equal(100, ContentManager.Statistics.GetTotalProgress());
                 Assert.Contains("Error", ContentManager.Textures.Keys);
                 Assert.Contains("Blank", ContentManager.Textures.Keys);

@@ -75,10 +75,16 @@ namespace Force.Tests
             }
         }
 
+        /// <summary>
+        /// The game's start loaded Content/Videos/Clip, as the content pipeline built it.
+        /// </summary>
         [Fact]
-        public void VideoPlaysOnActivationPausesResumesAndReportsItsEnd()
+        public void VideoFromContentPlaysOnActivationPausesResumesAndReportsItsEnd()
         {
-            ContentManager.Videos["Clip"] = new engine::Microsoft.Xna.Framework.Media.Video(fixture.Game.GraphicsDevice, TimeSpan.FromMilliseconds(150), 64, 32);
+            engine::Microsoft.Xna.Framework.Media.Video clip = ContentManager.Videos["Clip"];
+            Assert.Equal(TimeSpan.FromMilliseconds(200), clip.Duration);
+            Assert.Equal(64, clip.Width);
+            Assert.Equal(32, clip.Height);
             World world = fixture.NewWorld("Video");
             Entity screen = null;
             fixture.Run(() => screen = GameFixture.Placed(world, "Screen", Vector3.Zero, GameFixture.Component("GenericVideo")));
@@ -93,7 +99,7 @@ namespace Force.Tests
             events.OnLoad();
             Action wait = () =>
             {
-                Thread.Sleep(200);
+                Thread.Sleep(250);
                 fixture.Run(() => screen.OnDraw(GameFixture.Time(0)));
                 screen.OnUpdate(GameFixture.Time(0));
             };
