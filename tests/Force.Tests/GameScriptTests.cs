@@ -121,7 +121,6 @@ namespace Force.Tests
             Entity player = world.Entities["Player"];
             EntityAction reactivate = new EntityAction(ComponentAction.REACTIVATE) { DataString = "RestartLevelScript" };
 
-            int previous = 2;
             foreach (int state in new[] { 2, 0, 3, 1 })
             {
                 player.SetProperty("State", (float)state);
@@ -133,7 +132,7 @@ namespace Force.Tests
 
                 Assert.Equal(checkpoints[state], Position(player));
                 Assert.Equal(lanes[state], player.GetProperty<float>("State 1D"));
-                Assert.Equal(Quaternion.Lerp(low, high, lanes[previous] / 6.0f), player.Components[(int)ComponentType.Mover].GetProperty<Quaternion>("Rotation"));
+                Assert.Equal(Quaternion.Lerp(low, high, lanes[state] / 6.0f), player.Components[(int)ComponentType.Mover].GetProperty<Quaternion>("Rotation"));
                 Assert.DoesNotContain("RestartLevelScript", GlobalRegistry.Scripts.Keys);
                 if (state == 2)
                 {
@@ -148,7 +147,6 @@ namespace Force.Tests
                     // The refresh takes back every brick above the restarted player.
                     Assert.DoesNotContain(world.Entities.Keys, name => name.StartsWith("brick_"));
                 }
-                previous = state;
             }
         }
 

@@ -41,10 +41,10 @@ namespace Force.Scripts
 
         public override bool Execute(GameTime gameTime)
         {
-            // The factor comes from the checkpoint index read before the refresh below, so it uses
-            // the previous lane. For lane 3 it is 0.5, halfway between the two yaw angles.
-            float factor = (1 / 6.0f) * checkpointsLane[(int)currentCheckpoint];
+            // The factor comes from the lane of the checkpoint to restart at. For lane 3 it is 0.5,
+            // halfway between the two yaw angles.
             currentCheckpoint = playerEntity.GetProperty<float>("State");
+            float factor = (1 / 6.0f) * checkpointsLane[(int)currentCheckpoint];
             playerEntity.Components[(int)ComponentType.Mover].SetProperty("Position", checkpoints[(int)currentCheckpoint]);
             playerEntity.Components[(int)ComponentType.Mover].SetProperty("Orientation", Vector3.Up);
             playerEntity.Components[(int)ComponentType.Mover].SetProperty("Rotation", Quaternion.Lerp(lowPoint, highPoint, factor));

@@ -308,7 +308,8 @@ namespace Force.Scripts
                 float rotationY = randomizer.Next(1, 5);
                 float rotationZ = randomizer.Next(1, 5);
                 rotationAction.DataQuaternion = Quaternion.CreateFromYawPitchRoll(rotationX * 0.01f * gravitySeed, rotationY * 0.01f * gravitySeed, rotationZ * 0.01f * gravitySeed);
-                
+                bricks[i].DoAction(rotationAction);
+
                 bricks[i].DoAction(gravityAction);
 
                 // The brick's position is read after this pass's move, so the removal test sees
