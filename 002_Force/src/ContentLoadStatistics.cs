@@ -26,7 +26,9 @@ namespace Force
             {
                 loadedCount += entry.Value;
             }
-            // With a zero total, the float division gives NaN or infinity before the cast to int.
+            // With nothing counted yet there is no progress to show.
+            if (totalCount == 0)
+                return 0;
             return (int)(((float)loadedCount / (float)totalCount)*100.0f);
         }
     }

@@ -53,11 +53,10 @@ namespace Force
                         // cannot both be registered.
                         scripts.Remove(script.GetType().Name);
 
-                        // A finished script is parked for reactivation unless it is already there.
-                        // Adding a different instance of the same type would throw on the
-                        // duplicate key.
+                        // A finished script is parked for reactivation unless it is already there;
+                        // it takes the place of an earlier instance of its type.
                         if (!scriptReactivationQueue.ContainsValue(script))
-                            scriptReactivationQueue.Add(script.GetType().Name, script);
+                            scriptReactivationQueue[script.GetType().Name] = script;
                     }
                     scriptUnregisterQueue.Clear();
                 }
@@ -130,8 +129,8 @@ namespace Force
 
         #region Register / unregister
         /// <summary>
-        /// Adds to the active set without removing from the queue; reactivating a script that is
-        /// already active throws on the duplicate key.
+        /// Adds to the active set without removing from the queue; a script of that name that is
+        /// already active is left as it is.
         /// </summary>
         public static void ReactivateScript(string name)
         {
@@ -139,7 +138,8 @@ namespace Force
             {
                 lock (scripts)
                 {
-                    scripts.Add(name, scriptReactivationQueue[name]);
+                    if (!scripts.ContainsKey(name))
+                        scripts.Add(name, scriptReactivationQueue[name]);
                 }
             }
         }
@@ -147,7 +147,7 @@ namespace Force
         /// <summary>
         /// With immediateExecution the script runs from the next Update, and a script of the same
         /// type already active is ignored. Otherwise it only waits in the queue for
-        /// ReactivateScript.
+        /// ReactivateScript, in the place of an earlier instance of its type.
         /// </summary>
         public static void RegisterScript(BaseScript script, bool immediateExecution)
         {
@@ -166,7 +166,7 @@ namespace Force
                 lock (scriptReactivationQueue)
                 {
                     if (!scriptReactivationQueue.ContainsValue(script))
-                        scriptReactivationQueue.Add(script.GetType().Name, script);
+                        scriptReactivationQueue[script.GetType().Name] = script;
                 }
             }
         }

@@ -125,7 +125,9 @@ namespace Force
                 // each connected pad without one.
                 ForceOnlyLivePlayers();
 
-                // SignIn the new Sign In Gamer if still no live account is there.
+                // SignIn the new Sign In Gamer if still no live account is there; the handler is
+                // added once, however often the store fails.
+                SignedInGamer.SignedIn -= new EventHandler<SignedInEventArgs>(SignedInGamer_SignedIn);
                 SignedInGamer.SignedIn += new EventHandler<SignedInEventArgs>(SignedInGamer_SignedIn);
             }
         }
@@ -207,9 +209,7 @@ namespace Force
                         }
                         if (CurrentGamePadState[i].ThumbSticks.Left.X < -0.5f)
                         {
-                            // Goes straight to the world, so lastActivePlayerIndex is not updated
-                            // for this direction.
-                            SelectedWorld.DispatchEvent(ForceData.ComponentEvent.LEFTTHUMBSTICK_LEFT);
+                            DispatchEvent(ForceData.ComponentEvent.LEFTTHUMBSTICK_LEFT);
                         }
                         if (CurrentGamePadState[i].ThumbSticks.Left.X > 0.5f)
                         {

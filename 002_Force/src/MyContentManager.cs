@@ -99,14 +99,15 @@ namespace Force
             }
 
             // Modes not handled by the switch still record the mode but leave the model's effects
-            // unchanged.
-            ModelsRunTimeRenderMode[modelName] = mode;
+            // unchanged. The background load may be filling the same dictionary.
+            lock (ModelsRunTimeRenderMode)
+                ModelsRunTimeRenderMode[modelName] = mode;
         }
 
         #region RemapModel
         /// <summary>
         /// Gives every mesh part its own clone so parameters set on one part do not change the
-        /// others, and keeps the part's existing textures.
+        /// others, and keeps the part's existing textures. The replaced effect is disposed.
         /// </summary>
         private static void RemapModel(Model model, Effect effect)
         {
@@ -116,6 +117,7 @@ namespace Force
                 {
                     Effect e = effect.Clone();
                     CopyTextures(part.Effect, e);
+                    part.Effect.Dispose();
                     part.Effect = e;
                 }
             }
@@ -187,7 +189,7 @@ namespace Force
                 foreach (KeyValuePair<string, Model> model in Models)
                 {
                     // Until the background pass finishes, the system models are marked None; the
-                    // background pass then resets every model to BasicEffect.
+                    // background pass then sets every model that has no other mode to BasicEffect.
                     ModelsRunTimeRenderMode.Add(model.Key, Render3DModes.None);
                 }
             }
@@ -289,13 +291,13 @@ namespace Force
             lock (AvatarAnimations) { AvatarAnimations = self.LoadContent<CustomAvatarAnimationData>("AvatarAnimations"); }
 
             // Runs after all models are merged, so every key, including the system models, starts
-            // in BasicEffect mode.
+            // in BasicEffect mode, unless SetModelRenderMode chose a mode during the load.
             lock (ModelsRunTimeRenderMode)
             {
-                ModelsRunTimeRenderMode.Clear();
                 foreach (KeyValuePair<string, Model> model in Models)
                 {
-                    ModelsRunTimeRenderMode.Add(model.Key, Render3DModes.BasicEffect);
+                    if (!ModelsRunTimeRenderMode.ContainsKey(model.Key) || ModelsRunTimeRenderMode[model.Key] == Render3DModes.None)
+                        ModelsRunTimeRenderMode[model.Key] = Render3DModes.BasicEffect;
                 }
             }
 

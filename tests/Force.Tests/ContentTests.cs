@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using ForceData;
 using Microsoft.Xna.Framework.Graphics;
@@ -45,6 +46,8 @@ namespace Force.Tests
                 using (ManualResetEventSlim finished = new ManualResetEventSlim())
                 {
                     Load(root, finished);
+                    // The loader waits for the game's thread, where a mode is chosen meanwhile.
+                    fixture.Run(() => ContentManager.SetModelRenderMode(@"System\Models\MoveX", Render3DModes.Greyscale));
                     Assert.True(fixture.Pump(() => finished.IsSet));
                 }
                 Assert.Equal(2, ContentManager.Statistics.TotalToLoad["Textures"]);
@@ -54,7 +57,8 @@ namespace Force.Tests
                 Assert.Contains("Error", ContentManager.Textures.Keys);
                 Assert.Contains("Blank", ContentManager.Textures.Keys);
                 Assert.Equal(13, ContentManager.ModelsRunTimeRenderMode.Count);
-                Assert.All(ContentManager.ModelsRunTimeRenderMode.Values, mode => Assert.Equal(Render3DModes.BasicEffect, mode));
+                Assert.Equal(Render3DModes.AlphaTest, ContentManager.ModelsRunTimeRenderMode[@"System\Models\MoveX"]);
+                Assert.Equal(12, ContentManager.ModelsRunTimeRenderMode.Values.Count(mode => mode == Render3DModes.BasicEffect));
 
                 fixture.Run(() => ContentManager.SetModelRenderMode("Error", Render3DModes.SkinnedEffect));
                 ContentManager.SetModelRenderMode("Missing", Render3DModes.SkinnedEffect);

@@ -86,8 +86,9 @@ namespace Force.Tests
             Assert.Equal(64, clip.Width);
             Assert.Equal(32, clip.Height);
             World world = fixture.NewWorld("Video");
-            Entity screen = null;
+            Entity screen = null, blank = null;
             fixture.Run(() => screen = GameFixture.Placed(world, "Screen", Vector3.Zero, GameFixture.Component("GenericVideo")));
+            fixture.Run(() => blank = GameFixture.Placed(world, "Blank", Vector3.Zero, GameFixture.Component("GenericVideo")));
             screen.GetComponent(ComponentType.GenericVideo).SetProperty("File name", "Clip");
             screen.GetComponent(ComponentType.GenericVideo).SetProperty("Auto play", true);
             EntityComponent events = GameFixture.AddComponent(screen, ComponentType.ActionController, GameFixture.Component("ActionController"));
@@ -116,7 +117,17 @@ namespace Force.Tests
             screen.DoAction(new EntityAction(ComponentAction.VideoPlay));
             Assert.Equal(2, screen.GetProperty<float>("State 1D"));
             screen.DoAction(new EntityAction(ComponentAction.VideoStop));
+            wait();
             Assert.Equal(2, screen.GetProperty<float>("State 2D"));
+
+            // Started by its action, the video reports its own end too.
+            screen.DoAction(new EntityAction(ComponentAction.VideoPlay));
+            wait();
+            Assert.Equal(3, screen.GetProperty<float>("State 2D"));
+
+            // With no file, there is nothing to play.
+            blank.DoAction(new EntityAction(ComponentAction.VideoPlay));
+            blank.OnUpdate(GameFixture.Time(0));
         }
     }
 }

@@ -48,6 +48,9 @@ namespace Force.Tests
             entity.DoAction(new EntityAction(ComponentAction.RotateTo) { DataQuaternion = turn });
             entity.DoAction(new EntityAction(ComponentAction.RotateBy) { DataQuaternion = turn });
             Assert.Equal(Quaternion.Concatenate(turn, turn), mover.GetProperty<Quaternion>("Rotation"));
+            entity.DoAction(new EntityAction(ComponentAction.RotateTo) { DataQuaternion = Quaternion.Identity });
+            entity.DoAction(new EntityAction(ComponentAction.RotateRight));
+            Assert.Equal(Quaternion.CreateFromAxisAngle(Vector3.Up, 3), mover.GetProperty<Quaternion>("Rotation"));
 
             // "On" is read at load; a mover that is off ignores its actions.
             mover.SetProperty("On", false);
@@ -57,7 +60,7 @@ namespace Force.Tests
         }
 
         [Fact]
-        public void PhysicsMoverSetsAndAddsPositionAndRotationAndFallsBackToTheCube()
+        public void PhysicsMoverSetsAndAddsPositionRotationAndClampedVelocityAndFallsBackToTheCube()
         {
             Entity entity = Mover("Physics", GameFixture.Component("PhysicsMover"));
             EntityComponent mover = entity.GetComponent(ComponentType.PhysicsMover);
@@ -71,7 +74,26 @@ namespace Force.Tests
             entity.DoAction(new EntityAction(ComponentAction.RotationAdd) { DataQuaternion = turn });
             Assert.Equal(Quaternion.Concatenate(turn, turn), mover.GetProperty<Quaternion>("Rotation"));
             entity.DoAction(new EntityAction(ComponentAction.RotationPitchIncrease));
-            Assert.Equal(Quaternion.Concatenate(turn, turn).Y + MathHelper.ToDegrees(0.1f), mover.GetProperty<Quaternion>("Rotation").Y, 4);
+            Assert.Equal(Quaternion.Concatenate(Quaternion.Concatenate(turn, turn), Quaternion.CreateFromAxisAngle(Vector3.Up, 0.1f)), mover.GetProperty<Quaternion>("Rotation"));
+
+            // Velocity adds up, is limited on request and moves the mover per second.
+            entity.DoAction(new EntityAction(ComponentAction.RotationSet) { DataQuaternion = Quaternion.Identity });
+            entity.DoAction(new EntityAction(ComponentAction.MoverFront));
+            entity.DoAction(new EntityAction(ComponentAction.MoverAdd, new Vector3(30, 0, 0)));
+            entity.DoAction(new EntityAction(ComponentAction.MaxVelocitylimit));
+            entity.OnUpdate(GameFixture.Time(1000, 1000));
+            Assert.Equal(new Vector3(2, 0, 0.1f), mover.GetProperty<Vector3>("Velocity"));
+            Assert.Equal(new Vector3(2, 2, 3) + new Vector3(2, 0, 0.1f), mover.GetProperty<Vector3>("Position"));
+
+            // The collision model is drawn at the size of its box; the second draw keeps what the
+            // mover set, as BasicEffect sets its own matrices only when they have changed.
+            mover.SetProperty("Collision box size", new Vector3(2, 3, 4));
+            mover.OnLoad();
+            entity.ParentWorld.ShowCollisionModels = true;
+            fixture.Run(() => { entity.OnDraw(GameFixture.Time(0)); entity.OnDraw(GameFixture.Time(0)); });
+            ForceData.Camera camera = entity.ParentWorld.Cameras.ActiveCamera;
+            Matrix expected = Matrix.CreateScale(2, 3, 4) * Matrix.CreateWorld(new Vector3(4, 2, 3.1f), Vector3.Forward, Vector3.Up) * camera.CameraViewMatrix * camera.CameraProjectionMatrix;
+            Assert.Equal(expected, ContentManager.Models[@"System\Models\Cube_1cm"].Meshes[0].Effects[0].Parameters["WorldViewProj"].GetValueMatrix());
 
             mover.SetProperty("Collision primitive", CollisionPrimitiveType.CustomModel);
             mover.SetProperty("Model", "Missing");

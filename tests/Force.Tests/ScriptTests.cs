@@ -76,8 +76,18 @@ namespace Force.Tests
             Assert.Equal(ComponentEvent.VideoFinished, probe.LastEvent);
 
             entity.DoAction(new EntityAction(ComponentAction.REACTIVATE) { DataString = "Probe" });
+            entity.DoAction(new EntityAction(ComponentAction.REACTIVATE) { DataString = "Probe" });
             GlobalRegistry.Update(GameFixture.Time(0));
             Assert.Equal(3, probe.Executions);
+
+            // A new instance of a parked script's type is parked in its place, when it finishes
+            // or when it is queued.
+            Probe next = new Probe { World = world, Finish = true };
+            GlobalRegistry.RegisterScript(next, true);
+            GlobalRegistry.Update(GameFixture.Time(0));
+            entity.DoAction(new EntityAction(ComponentAction.REACTIVATE) { DataString = "Probe" });
+            Assert.Same(next, GlobalRegistry.Scripts["Probe"]);
+            GlobalRegistry.RegisterScript(new Probe(), false);
         }
     }
 }

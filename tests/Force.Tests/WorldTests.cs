@@ -142,6 +142,10 @@ namespace Force.Tests
             first.RenameEntity("Mover A", "Lift");
             Assert.Same(a, first.Entities["Lift"]);
             Assert.Equal("Lift", a.Name);
+            Entity crane = GameFixture.AddEntity(first, "Crane");
+            first.RenameEntity("Lift", "Crane");
+            Assert.Same(a, first.Entities["Lift"]);
+            Assert.Same(crane, first.Entities["Crane"]);
 
             first.Settings.ModelsRenderMode.Add(new RenderModeInfo { ModelName = @"System\Models\ScaleZ", RenderMode = Render3DModes.Greyscale });
             fixture.Run(first.ReloadEntities);

@@ -33,11 +33,12 @@ namespace Force.EntityComponents
             switch (action.Action)
             {
                 case ComponentAction.VideoPlay:
-                    // Play only from the stopped state, so VideoStarted fires once per start and a
-                    // paused video is not restarted here.
-                    if (videoPlayer.State == MediaState.Stopped)
+                    // Play only a loaded video from the stopped state, so VideoStarted fires once
+                    // per start and a paused video is not restarted here.
+                    if (videoPlayer.State == MediaState.Stopped && video != null)
                     {
                         videoPlayer.Play(video);
+                        videoState = videoPlayer.State;
                         Parent.OnEvent(ComponentEvent.VideoStarted);
                     }
                     break;
@@ -49,6 +50,7 @@ namespace Force.EntityComponents
 						// loop settings.
 						videoPlayer.Dispose();
                         videoPlayer = new VideoPlayer();
+                        videoState = MediaState.Stopped;
                         Parent.OnEvent(ComponentEvent.VideoFinished);
                     }
                     break;
@@ -91,7 +93,7 @@ namespace Force.EntityComponents
                     string fileName = GetProperty("File name") as string;
 
                     // The empty-name check runs first. A missing or unloaded file leaves the video
-                    // unset, and a later VideoPlay would pass a null video.
+                    // unset, and a later VideoPlay does nothing.
                     if (fileName.Length > 0 && ContentManager.Videos.ContainsKey(fileName) == true)
                     {
                         video = ContentManager.Videos[fileName];
@@ -123,8 +125,8 @@ namespace Force.EntityComponents
 
         public override void OnUpdate(GameTime gameTime)
         {
-            // Fires VideoFinished once, on the change into Stopped. A stop through VideoStop also
-            // raises the event there, and this check can raise it again.
+            // Fires VideoFinished once, on the change into Stopped. A stop through VideoStop raises
+            // the event there instead.
             if (videoPlayer.State == MediaState.Stopped && videoState != MediaState.Stopped)
             {
                 videoState = videoPlayer.State;

@@ -96,19 +96,18 @@ namespace Force.EntityComponents
                     SetProperty("Position", cPosition);
                     break;
                 case ComponentAction.RotationPitchIncrease:
-                    // Speed is treated as radians and converted to degrees before it is added
-                    // straight to a quaternion component, so the result is not a normalized
-                    // rotation. With Speed 0.1, Y grows by about 5.73 per action.
-                    cRotation.Y += MathHelper.ToDegrees(cSpeed);
+                    // Speed is an angle in radians: pitch turns about the Y axis and roll about
+                    // the X axis. With Speed 0.1, each action turns by about 5.73 degrees.
+                    cRotation = Quaternion.Concatenate(cRotation, Quaternion.CreateFromAxisAngle(Vector3.Up, cSpeed));
                     break;
                 case ComponentAction.RotationPitchDecrease:
-                    cRotation.Y -= MathHelper.ToDegrees(cSpeed);
+                    cRotation = Quaternion.Concatenate(cRotation, Quaternion.CreateFromAxisAngle(Vector3.Up, -cSpeed));
                     break;
                 case ComponentAction.RotationRollIncrease:
-                    cRotation.X += MathHelper.ToDegrees(cSpeed);
+                    cRotation = Quaternion.Concatenate(cRotation, Quaternion.CreateFromAxisAngle(Vector3.Right, cSpeed));
                     break;
                 case ComponentAction.RotationRollDecrease:
-                    cRotation.X -= MathHelper.ToDegrees(cSpeed);
+                    cRotation = Quaternion.Concatenate(cRotation, Quaternion.CreateFromAxisAngle(Vector3.Right, -cSpeed));
                     break;
                 case ComponentAction.RotationSet:
                     cRotation = action.DataQuaternion;
@@ -121,10 +120,9 @@ namespace Force.EntityComponents
                     SetProperty("Rotation", cRotation);
                     break;
                 case ComponentAction.MaxVelocitylimit:
-                    Vector3 action_data = action.DataVector3;
-                    action_data.X = MathHelper.Clamp(action_data.X, -cMaxVelocity.X, cMaxVelocity.X);
-                    action_data.Y = MathHelper.Clamp(action_data.Y, -cMaxVelocity.Y, cMaxVelocity.Y);
-                    action_data.Z = MathHelper.Clamp(action_data.Z, -cMaxVelocity.Z, cMaxVelocity.Z);
+                    cVelocity.X = MathHelper.Clamp(cVelocity.X, -cMaxVelocity.X, cMaxVelocity.X);
+                    cVelocity.Y = MathHelper.Clamp(cVelocity.Y, -cMaxVelocity.Y, cMaxVelocity.Y);
+                    cVelocity.Z = MathHelper.Clamp(cVelocity.Z, -cMaxVelocity.Z, cMaxVelocity.Z);
                     break;
             }
 
@@ -179,6 +177,7 @@ namespace Force.EntityComponents
             cRotation = GetProperty<Quaternion>("Rotation");
             cRotationMatrix = Matrix.CreateFromQuaternion(cRotation);            
             cCollisionOffset = GetProperty<Vector3>("Collision offset");
+            cCollisionSize = collisionPrimitive == CollisionPrimitiveType.Sphere ? new Vector3(GetProperty<float>("Collision sphere size")) : GetProperty<Vector3>("Collision box size");
         }
 
         /// <summary>
@@ -189,7 +188,9 @@ namespace Force.EntityComponents
         {
             cCollisionOffset = GetProperty<Vector3>("Collision offset");
             cRotation = GetProperty<Quaternion>("Rotation");
-            cPosition = GetProperty<Vector3>("Position");
+            // Velocity is in units per second, as the standard mover's.
+            cPosition = GetProperty<Vector3>("Position") + cVelocity * (float)(gameTime.ElapsedGameTime.TotalMilliseconds / 1000.0);
+            SetProperty("Position", cPosition);
 
             switch (GetProperty<PhysicsConstraintType>("Constraint"))
             {
@@ -206,9 +207,7 @@ namespace Force.EntityComponents
                     break;
             }
 
-            // Velocity is zeroed every frame, so motion is never carried from one frame to the
-            // next through this property.
-            SetProperty("Velocity", Vector3.Zero);
+            SetProperty("Velocity", cVelocity);
             cRotationMatrix = Matrix.CreateFromQuaternion(cRotation);  
         }
 
@@ -226,19 +225,21 @@ namespace Force.EntityComponents
                             // World order is bone, rotation, scale, offset and then placement at
                             // the position, so the offset is applied after scaling and is not
                             // scaled.
-                            effect.Parameters["World"].SetValue(
+                            Matrix world =
                                 transforms[mesh.ParentBone.Index] *
                                 cRotationMatrix * 
                                 Matrix.CreateScale(cCollisionSize) *
                                 Matrix.CreateTranslation(cCollisionOffset) * 
-                                Matrix.CreateWorld(cPosition, Vector3.Forward, Vector3.Up));
+                                Matrix.CreateWorld(cPosition, Vector3.Forward, Vector3.Up);
+                            effect.Parameters["World"].SetValue(world);
 
-                            // Custom effects take a combined WorldViewProj. Any effect without it
-                            // is assumed to expose UseSkinning, FarClip, View and Projection
-                            // instead.
+                            // Custom effects take a combined WorldViewProj, made from the world
+                            // above: an effect's World may not read back as a 4x4 matrix. Any
+                            // effect without it is assumed to expose UseSkinning, FarClip, View and
+                            // Projection instead.
                             if (effect.Parameters["WorldViewProj"] != null)
                             {
-                                effect.Parameters["WorldViewProj"].SetValue(effect.Parameters["World"].GetValueMatrix() * ParentWorld.Cameras.ActiveCamera.CameraViewMatrix * ParentWorld.Cameras.ActiveCamera.CameraProjectionMatrix);
+                                effect.Parameters["WorldViewProj"].SetValue(world * ParentWorld.Cameras.ActiveCamera.CameraViewMatrix * ParentWorld.Cameras.ActiveCamera.CameraProjectionMatrix);
                             }
                             else
                             {

@@ -132,6 +132,7 @@ namespace Force.EntityComponents
                     // One clone per mesh part, so parts do not share effect settings.
                     effectDefault = effect.Clone();
                     CopyTextures(meshPart.Effect, effectDefault);
+                    meshPart.Effect.Dispose();
 
                     meshPart.Effect = effectDefault;
                 }

@@ -84,11 +84,11 @@ namespace Force.EntityComponents
 
             avatarExpression = new AvatarExpression();
 
-            // "Run" is the starting animation when it is present; otherwise nothing draws until
-            // Play supplies one.
+            // "Run" is the starting animation when it is present and Play has not already chosen
+            // one; otherwise nothing draws until Play supplies one.
             cIsLooping = GetProperty<bool>("Is loping");
 
-            if(ContentManager.AvatarAnimations.ContainsKey("Run"))
+            if(animationPlayer == null && ContentManager.AvatarAnimations.ContainsKey("Run"))
             {
                 CustomAvatarAnimationData data = ContentManager.AvatarAnimations["Run"];
                 animationPlayer = new CustomAvatarAnimationPlayer(data.Name,data.Length,data.Keyframes);

@@ -87,6 +87,7 @@ namespace Force.EntityComponents
                 {
                     Effect e = effect.Clone();
                     CopyTextures(part.Effect, e);
+                    part.Effect.Dispose();
                     part.Effect = e;
                 }
             }

@@ -104,21 +104,21 @@ namespace Force.EntityComponents
                         SetProperty("Rotation", cRotation);
                         break;
                     case ComponentAction.RotateRight:
-                        // This adds degrees straight to a quaternion component, e.g. Speed 0.1
-                        // adds about 5.73 to Y.
-                        cRotation.Y += MathHelper.ToDegrees(cSpeed);
+                        // Speed is an angle in radians about the Y axis, or the X axis for up and
+                        // down, e.g. Speed 0.1 turns by about 5.73 degrees.
+                        cRotation = Quaternion.Concatenate(cRotation, Quaternion.CreateFromAxisAngle(Vector3.Up, cSpeed));
                         SetProperty("Rotation", cRotation);
                         break;
                     case ComponentAction.RotateLeft:
-                        cRotation.Y -= MathHelper.ToDegrees(cSpeed);
+                        cRotation = Quaternion.Concatenate(cRotation, Quaternion.CreateFromAxisAngle(Vector3.Up, -cSpeed));
                         SetProperty("Rotation", cRotation);
                         break;
                     case ComponentAction.RotateUp:
-                        cRotation.X += MathHelper.ToDegrees(cSpeed);
+                        cRotation = Quaternion.Concatenate(cRotation, Quaternion.CreateFromAxisAngle(Vector3.Right, cSpeed));
                         SetProperty("Rotation", cRotation);
                         break;
                     case ComponentAction.RotateDown:
-                        cRotation.X -= MathHelper.ToDegrees(cSpeed);
+                        cRotation = Quaternion.Concatenate(cRotation, Quaternion.CreateFromAxisAngle(Vector3.Right, -cSpeed));
                         SetProperty("Rotation", cRotation);
                         break;
 

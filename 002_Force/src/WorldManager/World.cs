@@ -126,9 +126,9 @@ namespace Force.WorldManager
             {
                 return;
             }
-            // This is not locked, and Add throws if newName is already a key, after the old entry
-            // has been removed.
-            if (Entities.ContainsKey(oldName))
+            // This is not locked. A name that another entity already has is not taken, so both
+            // entities stay.
+            if (Entities.ContainsKey(oldName) && !Entities.ContainsKey(newName))
             {
                 Entity tempEntity = Entities[oldName];
                 Entities.Remove(oldName);
