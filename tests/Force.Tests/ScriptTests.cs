@@ -75,6 +75,7 @@ namespace Force.Tests
             GlobalRegistry.InformScript("Probe", ComponentEvent.Collision, null);
             Assert.Equal(ComponentEvent.VideoFinished, probe.LastEvent);
 
+            // A second REACTIVATE before the script runs leaves it active.
             entity.DoAction(new EntityAction(ComponentAction.REACTIVATE) { DataString = "Probe" });
             entity.DoAction(new EntityAction(ComponentAction.REACTIVATE) { DataString = "Probe" });
             GlobalRegistry.Update(GameFixture.Time(0));
