@@ -29,7 +29,7 @@ namespace Force
             // With nothing counted yet there is no progress to show.
             if (totalCount == 0)
                 return 0;
-            return (int)(((float)loadedCount / (float)totalCount)*100.0f);
+            return (int)(((float)loadedCount / totalCount)*100.0f);
         }
     }
 }

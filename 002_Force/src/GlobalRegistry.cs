@@ -79,7 +79,7 @@ namespace Force
         public static float GetGlobalVariable(string name)
         {
             if (globalVariables.ContainsKey(name))
-                return (float)globalVariables[name];
+                return globalVariables[name];
 
             return 0f;
         }

@@ -131,12 +131,12 @@ namespace Force
         {
             if (destination.Parameters["Texture"] != null && source.Parameters["Texture"] != null)
             {
-                destination.Parameters["Texture"].SetValue((Texture)source.Parameters["Texture"].GetValueTexture2D());
+                destination.Parameters["Texture"].SetValue(source.Parameters["Texture"].GetValueTexture2D());
             }
 
             if (destination.Parameters["NormalMap"] != null && source.Parameters["NormalMap"] != null)
             {
-                destination.Parameters["NormalMap"].SetValue((Texture)source.Parameters["NormalMap"].GetValueTexture2D());
+                destination.Parameters["NormalMap"].SetValue(source.Parameters["NormalMap"].GetValueTexture2D());
             }
         }
         #endregion

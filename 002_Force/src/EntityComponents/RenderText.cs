@@ -97,12 +97,12 @@ namespace Force.EntityComponents
         {
             if (destination.Parameters["Texture"] != null && source.Parameters["Texture"] != null)
             {
-                destination.Parameters["Texture"].SetValue((Texture)source.Parameters["Texture"].GetValueTexture2D());
+                destination.Parameters["Texture"].SetValue(source.Parameters["Texture"].GetValueTexture2D());
             }
 
             if (destination.Parameters["NormalMap"] != null && source.Parameters["NormalMap"] != null)
             {
-                destination.Parameters["NormalMap"].SetValue((Texture)source.Parameters["NormalMap"].GetValueTexture2D());
+                destination.Parameters["NormalMap"].SetValue(source.Parameters["NormalMap"].GetValueTexture2D());
             }
         }
         #endregion
@@ -151,7 +151,7 @@ namespace Force.EntityComponents
                         effect.View = ParentWorld.Cameras.ActiveCamera.CameraViewMatrix;
                         effect.Projection = ParentWorld.Cameras.ActiveCamera.CameraProjectionMatrix;
 
-                        effect.Texture = (Texture2D)TextManager.Texts[registration].RenderTarget;
+                        effect.Texture = TextManager.Texts[registration].RenderTarget;
                     }
 
                     mesh.Draw();
