@@ -85,8 +85,7 @@ namespace Force
                     // Only a hit nearer than the object's margin counts; a null result means the
                     // ray missed every triangle.
                     if (result != null &&
-                        result < CollisionObjects[i].CollisionMargin &&
-                        result != null)
+                        result < CollisionObjects[i].CollisionMargin)
                     {
                         // One pair per object-model hit; an object hitting two models is notified
                         // twice in the next pass.

@@ -191,9 +191,6 @@ namespace Force.WorldManager
             customLight1.DiffuseColor = Color.White;
             customLight1.SpecularColor = Color.White;
             Settings.Lights.Add(customLight1);
-
-            CustumLight customLight2 = new CustumLight();
-            
         }
         /// <summary>
         /// Dispatch event to all entities
