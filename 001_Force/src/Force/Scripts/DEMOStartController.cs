@@ -25,13 +25,12 @@ namespace Force.Scripts
         {
             if (Guide.IsTrialMode)
             {
-                // Components[5] is assumed to be the component that holds the start screen
-                // texture.
-                startEntity.Components[5].SetProperty("Texture", "DEMOStart");
+                // The Render2D slot is assumed to hold the start screen texture.
+                startEntity.Components[(int)ComponentType.RENDER2D].SetProperty("Texture", "DEMOStart");
             }
             else
             {
-                startEntity.Components[5].SetProperty("Texture", "Start");
+                startEntity.Components[(int)ComponentType.RENDER2D].SetProperty("Texture", "Start");
             }
             startEntity.OnLoad();
             // Returning false keeps the script active.
