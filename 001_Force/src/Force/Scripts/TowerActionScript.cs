@@ -3,7 +3,6 @@ using Force;
 using Force.EntityComponents;
 using ForceData;
 using Microsoft.Xna.Framework;
-using XnaVector3 = Microsoft.Xna.Framework.Vector3;
 
 namespace Force.Scripts
 {
@@ -86,7 +85,7 @@ namespace Force.Scripts
             playerEntity = selectedWorld.Entities["Player"];
             restartAction = new EntityAction(ComponentAction.MoveTo);
             randomizer = new Random();
-            gravityAction = new EntityAction(ComponentAction.MoveBy, XnaVector3.Down * 5.0f);
+            gravityAction = new EntityAction(ComponentAction.MoveBy, Vector3.Down * 5.0f);
             rotationAction = new EntityAction(ComponentAction.RotateTo);
 
             // Exactly 154 entries follow, one per pool slot. Heights are listed in rising order,
@@ -264,7 +263,7 @@ namespace Force.Scripts
                 // Next's upper bound is exclusive, so the model suffix is 1, 2 or 3.
                 renderer.SetProperty("Model", "projectile_" + randomizer.Next(1, 4));
                 // Next(6,10) gives 6 to 9, so the uniform scale is 1.2 to 1.8.
-                renderer.SetProperty("Scale", new XnaVector3(randomizer.Next(6,10) * 0.2f));
+                renderer.SetProperty("Scale", new Vector3(randomizer.Next(6,10) * 0.2f));
                 renderer.SetProperty("Animation playback", AnimationPlaybackType.Loop);                
                 bricks[i].AddComponent(ComponentType.RENDERER, renderer);
 
@@ -278,7 +277,7 @@ namespace Force.Scripts
         {
             // Every spawn and removal test in this pass compares against this single reading of
             // the player's Y.
-            float playerHeight = playerEntity.Components[(int)ComponentType.MOVER].GetProperty<XnaVector3>("Position").Y;
+            float playerHeight = playerEntity.Components[(int)ComponentType.MOVER].GetProperty<Vector3>("Position").Y;
             for (int i = 0; i < brickSpawnState.Length; i++)
             {
                 if (brickSpawnState[i] == BrickSpownState.Dead)
@@ -314,7 +313,7 @@ namespace Force.Scripts
 
                 // The brick's position is read after this pass's move, so the removal test sees
                 // the brick's new height.
-                if (bricks[i].Components[(int)ComponentType.MOVER].GetProperty<XnaVector3>("Position").Y + deadOffset < playerHeight)
+                if (bricks[i].Components[(int)ComponentType.MOVER].GetProperty<Vector3>("Position").Y + deadOffset < playerHeight)
                 {
                     // Removal here leaves the brick out of the spawn branch until a player death
                     // sets it back to Dead.
@@ -348,7 +347,7 @@ namespace Force.Scripts
                 // On death, bricks above the player become eligible to spawn again. Bricks at or
                 // below the player keep their state, so ones already passed stay gone.
                 case ComponentAction.PlayerDie:
-                    float playerHeight = playerEntity.Components[(int)ComponentType.MOVER].GetProperty<XnaVector3>("Position").Y;
+                    float playerHeight = playerEntity.Components[(int)ComponentType.MOVER].GetProperty<Vector3>("Position").Y;
 
                     for (int i = 0; i < brickSpawnState.Length; i++)
                     {
