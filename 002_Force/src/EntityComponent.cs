@@ -165,15 +165,15 @@ namespace Force
         public static List<Type> GetAllClasses()
         {
             Assembly assembly = Assembly.GetExecutingAssembly();
-            List<Type> t = new List<Type>();
-            foreach (Type i in assembly.GetTypes())
+            List<Type> classes = new List<Type>();
+            foreach (Type candidate in assembly.GetTypes())
             {
-                if (i.Namespace == "Force.EntityComponents")
+                if (candidate.Namespace == "Force.EntityComponents")
                 {
-                    t.Add(i);
+                    classes.Add(candidate);
                 }
             }
-            return t;
+            return classes;
         }
 
     }

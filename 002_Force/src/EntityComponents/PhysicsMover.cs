@@ -137,42 +137,42 @@ namespace Force.EntityComponents
         /// </summary>
         public override void OnLoad()
         {
-            string assetDir;
+            string assetName;
             var collisionPrimitive = GetProperty<CollisionPrimitiveType>("Collision primitive");
             switch (collisionPrimitive)
             {
                 case CollisionPrimitiveType.Box:
-                    assetDir = @"System\Models\Cube_1cm";
+                    assetName = @"System\Models\Cube_1cm";
                     break;
                 case CollisionPrimitiveType.Sphere:
-                    assetDir = @"System\Models\Sphere_0.5cm";
+                    assetName = @"System\Models\Sphere_0.5cm";
                     break;
                 case CollisionPrimitiveType.CustomModel:
-                    assetDir = GetProperty("Model") as string;
+                    assetName = GetProperty("Model") as string;
                     break;
                 default:
-                    assetDir = @"System\Models\Cube_1cm";
+                    assetName = @"System\Models\Cube_1cm";
                     break;
             }
 
             // A missing asset resets both the property and the path, so the lookup below cannot
             // throw.
-            if (!ContentManager.Models.ContainsKey(assetDir))
+            if (!ContentManager.Models.ContainsKey(assetName))
             {
                 SetProperty("Model", @"System\Models\Cube_1cm");
-                assetDir = @"System\Models\Cube_1cm";
+                assetName = @"System\Models\Cube_1cm";
             }
             else
             {
                 // A multi-mesh model still loads here, but the stored property is reset to the
                 // cube for the next load.
-                if (ContentManager.Models[assetDir].Meshes.Count > 1)
+                if (ContentManager.Models[assetName].Meshes.Count > 1)
                 {
                     SetProperty("Model", @"System\Models\Cube_1cm");
                 }
             }
 
-            collisionModel = ContentManager.Models[assetDir];
+            collisionModel = ContentManager.Models[assetName];
             cPosition = GetProperty<Vector3>("Position");
             cRotation = GetProperty<Quaternion>("Rotation");
             cRotationMatrix = Matrix.CreateFromQuaternion(cRotation);            
